@@ -204,10 +204,10 @@ namespace pseaac
                                     Console.Error.Write("File: " + t + " has already existed. "
                                         + "Overwrite ([Y]/N)? Type Y or N and press enter." + Environment.NewLine);
                                     string r = Console.ReadLine();
-                                    // An empty reply throws when its first character is read; the
-                                    // catch then stops the program. Any reply that does not start
-                                    // with y refuses the overwrite.
-                                    if (r.ToLower()[0] != 'y')
+                                    // An empty reply takes the default, Y; no reply at all throws and
+                                    // the catch stops the program. Any other reply that does not
+                                    // start with y refuses the overwrite.
+                                    if (r.Length > 0 && r.ToLower()[0] != 'y')
                                     {
                                         parameter_error = true;
                                         Console.Error.Write("Output file name need to be re-assigned." + Environment.NewLine);

@@ -340,7 +340,7 @@ namespace pseaac
             if (cntDim == 0)
             {
                 Console.Error.Write("No features generated. Stop." + Environment.NewLine);
-                Console.Error.Write("Please specify at least one of the -acc, -dip or -pse options." + Environment.NewLine);
+                Console.Error.Write("Please specify at least one of the -aac, -dip or -pse options." + Environment.NewLine);
                 // The exit code is 0 even though the run is stopped here.
                 Environment.Exit(0);
             }
@@ -372,9 +372,7 @@ namespace pseaac
                     curpos++;
                     Console.Error.Write(curpos + "/" + maxpos + "\r");
                 }
-            // This newline goes to standard output, not to the error stream used for progress, so
-            // it also lands in the exported stream when output is written to stdout.
-            Console.Write(Environment.NewLine);
+            Console.Error.Write(Environment.NewLine);
 
             DateTime endTime = DateTime.Now;
             Console.Error.Write("Conversion completed at: " + endTime.ToLongTimeString() + Environment.NewLine);
