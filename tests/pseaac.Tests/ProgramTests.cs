@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace pseaac.Tests
@@ -13,10 +14,10 @@ namespace pseaac.Tests
     {
         private readonly string dir = Directory.CreateTempSubdirectory("pseaac").FullName;
 
-        private string File(string name, string text)
+        private string TempFile(string name, string text)
         {
             string path = Path.Combine(dir, name);
-            System.IO.File.WriteAllText(path, text);
+            File.WriteAllText(path, text);
             return path;
         }
 
@@ -69,7 +70,7 @@ namespace pseaac.Tests
         [Fact]
         public void DipFromInputFileCountsAdjacentPairs()
         {
-            string fa = File("in.fa", ">a|0\nAC\nA\n>b|0\nGG\n");
+            string fa = TempFile("in.fa", ">a|0\nAC\nA\n>b|0\nGG\n");
             // AC is row A column C (index 1), CA is row C column A (index 20), GG is 5*20+5.
             Assert.Equal("0 2:50.000 21:50.000 # a\n0 106:100.000 # b\n", Run("", "-dip", "-i", fa).Out);
         }
@@ -95,7 +96,7 @@ namespace pseaac.Tests
         [Fact]
         public void SelectionFileChoosesAttributesByName()
         {
-            string sel = File("sel.txt", " m \n");
+            string sel = TempFile("sel.txt", " m \n");
             // Only M: (M(A) - M(C))^2.
             Assert.Equal("a\t1\t112.869\n", Run(">a|1\nAC\n", "-pse", "0", "-l", "1", "-pcsel", sel, "-outfmt", "tab").Out);
         }
@@ -110,15 +111,15 @@ namespace pseaac.Tests
         [Fact]
         public void OutputFileIsOverwrittenOnDefaultReplyAndKeptOnNo()
         {
-            string fa = File("in.fa", ">a|1\nAC\n");
-            string outFile = File("out.csv", "old");
+            string fa = TempFile("in.fa", ">a|1\nAC\n");
+            string outFile = TempFile("out.csv", "old");
             // An empty reply takes the default, Y.
             Run("\n", "-i", fa, "-aac", "-outfmt", "csv", "-o", outFile);
-            Assert.Equal("a,1,50.000,50.000" + string.Concat(System.Linq.Enumerable.Repeat(",0.000", 18)) + "\n",
-                System.IO.File.ReadAllText(outFile));
+            Assert.Equal("a,1,50.000,50.000" + string.Concat(Enumerable.Repeat(",0.000", 18)) + "\n",
+                File.ReadAllText(outFile));
             var r = Run("n\n", "-i", fa, "-aac", "-o", outFile);
             Assert.Contains("Output file name need to be re-assigned.", r.Err);
-            Assert.StartsWith("a,1,", System.IO.File.ReadAllText(outFile));
+            Assert.StartsWith("a,1,", File.ReadAllText(outFile));
         }
 
         [Theory]
