@@ -33,7 +33,7 @@ namespace pseaac
                 {
                     Console.Error.Write("Error parsing annotation line: " + descLine
                         + " Check file format." + Environment.NewLine);
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                 }
             }
         }
@@ -134,7 +134,7 @@ namespace pseaac
                         {
                             Console.Error.Write("Duplicate sequence id: "
                                 + fi.id + " in fasta file: " + filename + Environment.NewLine);
-                            Environment.Exit(0);
+                            Environment.Exit(1);
                         }
                     }
                     lastDesc = sLine;
@@ -156,7 +156,7 @@ namespace pseaac
                 {
                     Console.Error.Write("Duplicate sequence id: "
                         + fi.id + " in fasta file: " + filename + Environment.NewLine);
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                 }
             }
             
@@ -224,9 +224,8 @@ namespace pseaac
         {
             foreach (string seq in data.Keys)
             {
-                // Throws if any item lacks the attribute, even items already deleted.
-                string val = data[seq].attribute[attrName];
-                if (!data[seq].deleted && !Regex.IsMatch(val, regExp))
+                // An item that lacks the attribute does not match.
+                if (!data[seq].deleted && (!data[seq].attribute.TryGetValue(attrName, out string val) || !Regex.IsMatch(val, regExp)))
                 {
                     data[seq].deleted = true;
                     data[seq].removeNotes += ((("Attribute: " + attrName)

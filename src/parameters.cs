@@ -269,14 +269,12 @@ namespace pseaac
             {
                 Console.Error.Write("Invalid command line format. Please check parameters." + Environment.NewLine);
                 Console.Error.Write("Internal error message: " + e.Message + Environment.NewLine);
-                // Exit code 0 is used on error paths too, so callers cannot tell a failure from
-                // success by the exit status.
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
             if (parameter_error)
             {
                 Console.Error.Write("Parameter parsing error. Stop." + Environment.NewLine);
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
             // With no -i, FastaFile reads standard input until end of stream.
             if (inputFile == null)  //just an instruction

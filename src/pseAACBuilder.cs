@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 
 namespace pseaac
 {
@@ -47,7 +48,7 @@ namespace pseaac
                     // and later ones are ignored.
                     if (!attrList[aName].ContainsKey(syms[i + 1][0]))   //if the symbol is not in dictinoary
                         if (!data[i + 1].Equals("NA"))
-                            attrList[aName].Add(syms[i + 1][0], double.Parse(data[i + 1])); //add value into dictionary
+                            attrList[aName].Add(syms[i + 1][0], double.Parse(data[i + 1], CultureInfo.InvariantCulture)); //add value into dictionary
                         else
                             attrList[aName].Add(syms[i + 1][0], 0);     //else NA is encountered, since pos and neg are balanced so make it 0
                 }
@@ -341,8 +342,7 @@ namespace pseaac
             {
                 Console.Error.Write("No features generated. Stop." + Environment.NewLine);
                 Console.Error.Write("Please specify at least one of the -aac, -dip or -pse options." + Environment.NewLine);
-                // The exit code is 0 even though the run is stopped here.
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
             double[] r = dims[0];
             if (cntDim > 1)
@@ -461,7 +461,7 @@ namespace pseaac
                                 sw.Write(":");
                                 // Every output format writes values multiplied by 100 with three
                                 // decimals.
-                                sw.Write("{0:F3}", dict[descline].f[col] * 100);
+                                sw.Write((dict[descline].f[col] * 100).ToString("F3", CultureInfo.InvariantCulture));
                             }
                         }
                         sw.Write(" # ");
@@ -481,7 +481,7 @@ namespace pseaac
                         for (int col = 0; col < col_count; col++)
                         {
                             sw.Write(",");
-                            sw.Write("{0:F3}", dict[descline].f[col] * 100);
+                            sw.Write((dict[descline].f[col] * 100).ToString("F3", CultureInfo.InvariantCulture));
                         }
                         sw.Write(Environment.NewLine);
                     }
@@ -498,7 +498,7 @@ namespace pseaac
                         for (int col = 0; col < col_count; col++)
                         {
                             sw.Write("\t");
-                            sw.Write("{0:F3}", dict[descline].f[col] * 100);
+                            sw.Write((dict[descline].f[col] * 100).ToString("F3", CultureInfo.InvariantCulture));
                         }
                         sw.Write(Environment.NewLine);
                     }

@@ -21,7 +21,10 @@ namespace pseaac.Tests
             return path;
         }
 
-        private static (string Out, string Err) Run(string stdin, params string[] args)
+        // Regional settings for the next runs; fr-FR has a decimal comma.
+        private string culture = "C";
+
+        private (string Out, string Err) Run(string stdin, params string[] args)
         {
             var psi = new ProcessStartInfo("dotnet")
             {
@@ -29,6 +32,7 @@ namespace pseaac.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            psi.Environment["LC_ALL"] = culture;
             psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "pseaac.dll"));
             foreach (string a in args)
                 psi.ArgumentList.Add(a);
@@ -115,8 +119,12 @@ namespace pseaac.Tests
             string outFile = TempFile("out.csv", "old");
             // An empty reply takes the default, Y.
             Run("\n", "-i", fa, "-aac", "-outfmt", "csv", "-o", outFile);
-            Assert.Equal("a,1,50.000,50.000" + string.Concat(Enumerable.Repeat(",0.000", 18)) + "\n",
-                File.ReadAllText(outFile));
+            string csv = "a,1,50.000,50.000" + string.Concat(Enumerable.Repeat(",0.000", 18)) + "\n";
+            Assert.Equal(csv, File.ReadAllText(outFile));
+            // The attribute table and the output keep the decimal point under any regional settings.
+            culture = "fr_FR.UTF-8";
+            Assert.Equal(csv, Run("", "-i", fa, "-aac", "-outfmt", "csv").Out);
+            culture = "C";
             var r = Run("n\n", "-i", fa, "-aac", "-o", outFile);
             Assert.Contains("Output file name need to be re-assigned.", r.Err);
             Assert.StartsWith("a,1,", File.ReadAllText(outFile));
