@@ -127,7 +127,6 @@ namespace pseaac
         {
             int cntLambda = lambda;     //PseAAC counting limit
             int cntRows = src.Length;
-            string[] names = queryAttrNames();
             double[] r = new double[cntLambda];
 
             // With the default Classic selection (H1, H2, M), weightSum is 3, so each term is the
@@ -170,7 +169,6 @@ namespace pseaac
             int cntLambda = lambda; //PseAAC counting limit
             int cntRows = src.Length;
             double weightSum = attrMasks.Sum();
-            string[] names = queryAttrNames();
             // There is one value for each lag and each selected attribute, ordered lag first and
             // attribute second. With lambda 10 and two attributes, that is 20 values.
             double[] r = new double[cntLambda * (int)weightSum];
@@ -270,9 +268,8 @@ namespace pseaac
             
             //Join segments
             vectorModel vec = new vectorModel();
-            // The first assignment is overwritten right away, so the loop starts at 0. Segment
-            // vectors are joined in order.
-            for (i = featurevecs.Count, i = 0; i < featurevecs.Count; i++)   //join the features of each segment
+            // Segment vectors are joined in order.
+            for (i = 0; i < featurevecs.Count; i++)   //join the features of each segment
             {
                 if (i == 0)
                     vec.f = featurevecs[0];
