@@ -295,8 +295,6 @@ namespace pseaac
 
         public void queryall()
         {
-            // The builder created here is never used; the raw resource is listed directly.
-            pseAACBuilder pb = new pseAACBuilder();
             StreamReader sr = new StreamReader(new MemoryStream(pseaac_res.aaindex, false));
             sr.ReadLine();
             while (!sr.EndOfStream)
