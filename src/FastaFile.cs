@@ -228,8 +228,8 @@ namespace pseaac
                 if (!data[seq].deleted && (!data[seq].attribute.TryGetValue(attrName, out string val) || !Regex.IsMatch(val, regExp)))
                 {
                     data[seq].deleted = true;
-                    data[seq].removeNotes += ((("Attribute: " + attrName)
-                        + " does not match ") + regExp) + "\n";
+                    data[seq].removeNotes += "Attribute: " + attrName
+                        + " does not match " + regExp + "\n";
                 }
             }
         }
