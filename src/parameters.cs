@@ -25,7 +25,7 @@ namespace pseaac
     {
         public double w;
         public int l;
-        public bool www;
+        public bool useW;
         public bool aac;
         public bool dip;
         public bool pse;
@@ -41,7 +41,7 @@ namespace pseaac
             //Default value
             w = 0.05;
             l = 10;
-            www = false;
+            useW = false;
             aac = false;
             dip = false;
             pse = false;
@@ -82,7 +82,7 @@ namespace pseaac
                                     // token is not taken for the next option.
                                     cnt++;
                                     w = wxd;
-                                    www = true;
+                                    useW = true;
                                     if (w <= 0 || w > 1)
                                     {
                                         parameter_error = true;

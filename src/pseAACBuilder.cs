@@ -516,7 +516,7 @@ namespace pseaac
             pseType = p.psetype;
             lambda = p.l;
             w = p.w;
-            useW = p.www;
+            useW = p.useW;
             selectAttrFromFile(p.AttributeSelectionFile);
         }
     }
