@@ -268,7 +268,6 @@ namespace pseaac
             
             //Join segments
             vectorModel vec = new vectorModel();
-            // Segment vectors are joined in order.
             for (i = 0; i < featurevecs.Count; i++)   //join the features of each segment
             {
                 if (i == 0)
